@@ -79,7 +79,7 @@ namespace CameraShooting
         {
             InitializeComponent();
         }
-        private string GetFileNameByDate()
+        internal static string GetFileNameByDate()
         {
             DateTime dt = DateTime.Now;
             // The fields are concatenated without padding or separators.

@@ -1,0 +1,11 @@
+namespace CameraShooting.DataModel
+{
+    /// <summary>
+    /// 分辨率
+    /// </summary>
+    public class Resolution
+    {
+        public int Witdh { get; set; }
+        public int Height { get; set; }
+    }
+}
