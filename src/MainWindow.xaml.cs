@@ -498,8 +498,8 @@ namespace CameraShooting
                 if (hr < 0)
                     Marshal.ThrowExceptionForHR(hr);
 
-                // The first capability whose width equals CurFBL.Witdh is applied, and height is
-                // not compared. If no width matches, the device keeps its default format.
+                // The first capability whose width and height equal CurFBL is applied. If none
+                // matches, the device keeps its default format.
                 if (CurFBL != null)
                 {
                     object o;
@@ -516,7 +516,7 @@ namespace CameraShooting
                         {
                             DShowNET.VideoInfoHeader v = new DShowNET.VideoInfoHeader();
                             Marshal.PtrToStructure(media.formatPtr, v);
-                            if (v.BmiHeader.Width == CurFBL.Witdh)
+                            if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
                                 break;
@@ -664,6 +664,10 @@ namespace CameraShooting
 
               
 
+                hr = graphBuilder.AddFilter(capCompress, "Ds.NET Video Compressor");
+                if (hr < 0)
+                    Marshal.ThrowExceptionForHR(hr);
+
                 if (MKF != null)
                 {
                     hr = graphBuilder.AddFilter(capAutio, "Ds.NET Audio Device");
@@ -671,8 +675,8 @@ namespace CameraShooting
                         Marshal.ThrowExceptionForHR(hr);
                 }
                
-                // This uses the same width-only format selection as SetupGraphPreview, so preview
-                // and recording pick the same capability.
+                // This uses the same format selection as SetupGraphPreview, so preview and
+                // recording pick the same capability.
                 if (CurFBL != null)
                 {
                     object o;
@@ -689,7 +693,7 @@ namespace CameraShooting
                         {
                             DShowNET.VideoInfoHeader v = new DShowNET.VideoInfoHeader();
                             Marshal.PtrToStructure(media.formatPtr, v);
-                            if (v.BmiHeader.Width == CurFBL.Witdh)
+                            if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
                                 break;
@@ -699,11 +703,10 @@ namespace CameraShooting
                     }
                 }
 
-                // The AVI mux plus file writer form the sink. VideoDir is concatenated directly,
-                // so it must end with a path separator; for example, "C:\" gives "C:\<name>.avi".
+                // The AVI mux plus file writer form the sink, writing into VideoDir.
                 Guid sub = DShowNET.MediaSubType.Avi;
 
-                string outPut = string.Format("{0}{1}.{2}", MainWindow.VideoDir, GetFileNameByDate(), MainWindow.VideoFormat);
+                string outPut = System.IO.Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", GetFileNameByDate(), MainWindow.VideoFormat));
                 hr = capGraph.SetOutputFileName(ref sub, outPut, out muxFilter, out fileWriter);
                 if (hr < 0)
                     Marshal.ThrowExceptionForHR(hr);
@@ -712,7 +715,7 @@ namespace CameraShooting
                 Guid med = DShowNET.MediaType.Video;
 
                 //设置视频输出
-                hr = capGraph.RenderStream(ref cat, ref med, capFilter, null, muxFilter);
+                hr = capGraph.RenderStream(ref cat, ref med, capFilter, capCompress, muxFilter);
                 if (hr < 0)
                     Marshal.ThrowExceptionForHR(hr);
 
@@ -902,8 +905,13 @@ namespace CameraShooting
                 // still reads this array through the pinned handle, so Free must stay after Save.
                 this.savedArray = null;
                 string s = string.Empty;
-                s = string.Format(@"{0}{1}.{2}", MainWindow.VideoDir, GetFileNameByDate(), MainWindow.PhotoFormat);
-                b.Save(s);
+                s = System.IO.Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", GetFileNameByDate(), MainWindow.PhotoFormat));
+                System.Drawing.Imaging.ImageFormat format = System.Drawing.Imaging.ImageFormat.Jpeg;
+                if (MainWindow.PhotoFormat == "bmp")
+                    format = System.Drawing.Imaging.ImageFormat.Bmp;
+                else if (MainWindow.PhotoFormat == "png")
+                    format = System.Drawing.Imaging.ImageFormat.Png;
+                b.Save(s, format);
                 handle.Free();
 
                 MessageBox.Show("抓图成功,请在存放目录中查看");               

@@ -31,17 +31,14 @@ namespace CameraShooting.View
         private void OpenDir(object sender, System.Windows.RoutedEventArgs e)
         {
             System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
-            // The save dialog works as a folder picker: the name "-" is kept, and its last
-            // character is cut off, leaving the chosen folder with its trailing separator.
+            // The save dialog works as a folder picker: the folder of the chosen name is taken.
             dialog.FileName = "-";
                          
             if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
             {
                 return;
             }
-            // Only the final character is removed, so a name the user typed over "-" loses its
-            // last letter.
-            txtDir.Text = dialog.FileName.Remove(dialog.FileName.Length-1);
+            txtDir.Text = System.IO.Path.GetDirectoryName(dialog.FileName);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
