@@ -53,8 +53,6 @@ namespace CameraShooting.View
             // stored, so MainWindow.SXT stays null.
             if (MainWindow.SXT != null && MainWindow.SXT.Name != SXTName)
             {
-                //关闭以前摄像头
-                MainWindow.SXT.Dispose();
                 MainWindow.SXT = null;
                 // The new camera comes from devicesSXT, so the name must be one of the keys that
                 // Window_Loaded listed.
@@ -69,7 +67,6 @@ namespace CameraShooting.View
                 // its name differs.
                 if (MainWindow.MKF!=null && MainWindow.MKF.Name!=MKFName)
                 {
-                    MainWindow.MKF.Dispose();
                     MainWindow.MKF = null;
                     MainWindow.MKF = MainWindow.devicesMKF[MKFName];
                 }

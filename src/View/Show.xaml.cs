@@ -87,19 +87,26 @@ namespace CameraShooting.View
             RenderTargetBitmap bitmap = new RenderTargetBitmap((int)picture.ActualWidth, (int)picture.ActualHeight, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(picture);
 
-            BitmapEncoder encoder = new JpegBitmapEncoder();
-            if (MainWindow.PhotoFormat == "bmp")
-                encoder = new BmpBitmapEncoder();
-            else if (MainWindow.PhotoFormat == "png")
-                encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(bitmap));
-
-            string s = Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", MainWindow.GetFileNameByDate(), MainWindow.PhotoFormat));
-            using (FileStream stream = new FileStream(s, FileMode.Create))
+            try
             {
-                encoder.Save(stream);
+                BitmapEncoder encoder = new JpegBitmapEncoder();
+                if (MainWindow.PhotoFormat == "bmp")
+                    encoder = new BmpBitmapEncoder();
+                else if (MainWindow.PhotoFormat == "png")
+                    encoder = new PngBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(bitmap));
+
+                string s = Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", MainWindow.GetFileNameByDate(), MainWindow.PhotoFormat));
+                using (FileStream stream = new FileStream(s, FileMode.Create))
+                {
+                    encoder.Save(stream);
+                }
+                MessageBox.Show("抓图成功,请在存放目录中查看");
             }
-            MessageBox.Show("抓图成功,请在存放目录中查看");
+            catch (Exception ee)
+            {
+                MessageBox.Show("Could not grab picture\r\n" + ee.Message, "DirectShow.NET");
+            }
         }
     }
 }
