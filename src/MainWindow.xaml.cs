@@ -82,8 +82,8 @@ namespace CameraShooting
         internal static string GetFileNameByDate()
         {
             DateTime dt = DateTime.Now;
-            // The fields are concatenated without padding or separators.
-            return string.Format("{0}{1}{2}{3}{4}{5}{6}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, dt.Millisecond);
+            // The fields are zero-padded to fixed widths and joined without separators.
+            return string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}{6:D3}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second, dt.Millisecond);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -101,10 +101,11 @@ namespace CameraShooting
                 for (int i = 0; i < capdevices.Count; i++)
                 {
                     DsDevice dev1 = capdevices[i] as DsDevice;
-                    // Dictionary.Add throws ArgumentException if two devices share a friendly
-                    // name. The static dictionaries are never cleared, so this method assumes a
-                    // single load.
-                    devicesSXT.Add(dev1.Name, dev1);                  
+                    // Of two devices that share a friendly name only the first is listed, the one
+                    // that PropertySet also finds by name. The static dictionaries are never
+                    // cleared, so this method assumes a single load.
+                    if (!devicesSXT.ContainsKey(dev1.Name))
+                        devicesSXT.Add(dev1.Name, dev1);                  
                 }
             } 
             if (DsDev.GetDevicesOfCat(FilterCategory.AudioInputDevice, out Autiodevices))
@@ -112,7 +113,8 @@ namespace CameraShooting
                 for (int i = 0; i < Autiodevices.Count; i++)
                 {
                     DsDevice dev1 = Autiodevices[i] as DsDevice;
-                    devicesMKF.Add(dev1.Name, dev1);
+                    if (!devicesMKF.ContainsKey(dev1.Name))
+                        devicesMKF.Add(dev1.Name, dev1);
                 }
             }
             if (DsDev.GetDevicesOfCat(FilterCategory.VideoCompressorCategory, out ComprDevices))
@@ -193,8 +195,10 @@ namespace CameraShooting
             }
             if (this.menuH.Visibility == System.Windows.Visibility.Visible)
             {
-                // 290 + 207 + 10 = 507, the same menu width used in ResizeWindow.
-                this.menuItemPhoto.Margin = new Thickness(this.Width - 290 - 207 - 10, 0, 0, 0);
+                // 290 + 207 + 10 = 507, the same menu width used in ResizeWindow. Width keeps the
+                // restore size while maximized, when the window spans the primary screen.
+                double width = this.WindowState == WindowState.Maximized ? SystemParameters.PrimaryScreenWidth : this.Width;
+                this.menuItemPhoto.Margin = new Thickness(width - 290 - 207 - 10, 0, 0, 0);
             }
 
         }
@@ -401,6 +405,12 @@ namespace CameraShooting
                 if (sampGrabber != null)
                     Marshal.ReleaseComObject(sampGrabber); sampGrabber = null;
 
+                if (capCompress != null)
+                    Marshal.ReleaseComObject(capCompress); capCompress = null;
+
+                if (capAutio != null)
+                    Marshal.ReleaseComObject(capAutio); capAutio = null;
+
             }
             catch (Exception)
             {
@@ -519,10 +529,13 @@ namespace CameraShooting
                             if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
+                                DirectShowLib.DsUtils.FreeAMMediaType(media);
                                 break;
                             }
+                            DirectShowLib.DsUtils.FreeAMMediaType(media);
                         }
                     }
+                    Marshal.FreeHGlobal(_ptrUser);
                 }
 
                 // ----- Grabber -------
@@ -664,9 +677,12 @@ namespace CameraShooting
 
               
 
-                hr = graphBuilder.AddFilter(capCompress, "Ds.NET Video Compressor");
-                if (hr < 0)
-                    Marshal.ThrowExceptionForHR(hr);
+                if (BMQ != null)
+                {
+                    hr = graphBuilder.AddFilter(capCompress, "Ds.NET Video Compressor");
+                    if (hr < 0)
+                        Marshal.ThrowExceptionForHR(hr);
+                }
 
                 if (MKF != null)
                 {
@@ -696,11 +712,14 @@ namespace CameraShooting
                             if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
+                                DirectShowLib.DsUtils.FreeAMMediaType(media);
                                 break;
                             }
+                            DirectShowLib.DsUtils.FreeAMMediaType(media);
                         }
 
                     }
+                    Marshal.FreeHGlobal(_ptrUser);
                 }
 
                 // The AVI mux plus file writer form the sink, writing into VideoDir.
@@ -798,8 +817,8 @@ namespace CameraShooting
                     return false;
 
                 // BMQ is set in Window_Loaded only when a compressor named "mjpeg compressor"
-                // exists.
-                if (!CreateCompressDevice(BMQ.Mon))
+                // exists; without it the video is recorded uncompressed.
+                if (BMQ != null && !CreateCompressDevice(BMQ.Mon))
                     return false;
                 // A failure to bind the microphone does not stop recording, because its result is
                 // ignored.
@@ -873,6 +892,8 @@ namespace CameraShooting
         /// 
         private void GrabPicture()
         {
+            GCHandle handle = new GCHandle();
+            System.Drawing.Bitmap b = null;
             try
             {
                 if (this.sampGrabber == null)
@@ -892,13 +913,13 @@ namespace CameraShooting
 
                 int stride = w * 3;
 
-                GCHandle handle = GCHandle.Alloc(this.savedArray, GCHandleType.Pinned);
+                handle = GCHandle.Alloc(this.savedArray, GCHandleType.Pinned);
                 IntPtr scan0 = handle.AddrOfPinnedObject();
                 // The sample grabber delivers a bottom-up DIB, so the bitmap starts at the last
                 // row and walks upward with a negative stride. For w=640, h=480 the stride is 1920
                 // and scan0 moves 479*1920 = 919680 bytes into the array.
                 scan0 += (h - 1) * stride;
-                System.Drawing.Bitmap b = new System.Drawing.Bitmap(w, h, -stride,
+                b = new System.Drawing.Bitmap(w, h, -stride,
                 System.Drawing.Imaging.PixelFormat.Format24bppRgb, scan0);
 
                 // The field is cleared so the next MakePhoto allocates a new array. The bitmap
@@ -912,7 +933,6 @@ namespace CameraShooting
                 else if (MainWindow.PhotoFormat == "png")
                     format = System.Drawing.Imaging.ImageFormat.Png;
                 b.Save(s, format);
-                handle.Free();
 
                 MessageBox.Show("抓图成功,请在存放目录中查看");               
             }
@@ -920,6 +940,13 @@ namespace CameraShooting
             catch (Exception ee)
             {
                 MessageBox.Show("Could not grab picture\r\n" + ee.Message, "DirectShow.NET");
+            }
+            finally
+            {
+                if (b != null)
+                    b.Dispose();
+                if (handle.IsAllocated)
+                    handle.Free();
             }
         }
          /// <summary>
@@ -1059,10 +1086,12 @@ namespace CameraShooting
             if (CurState == State.Video)
                 return;
             // Preview and capture use separate graphs, so the running preview graph is torn down
-            // before the capture graph is built.
+            // before the capture graph is built. If recording then fails to start, the state is
+            // Empty and preview can be started again.
             if (CurState == State.Preview)
             {
                 CloseInterfaces();
+                CurState = State.Empty;
             }
             if (StartupCapture(SXT.Mon))
             {

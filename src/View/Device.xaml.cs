@@ -49,9 +49,8 @@ namespace CameraShooting.View
                 return;
             }
             string SXTName = cobSXT.SelectedItem.ToString();
-            // Only a different camera is swapped in; with no camera open yet, the selection is not
-            // stored, so MainWindow.SXT stays null.
-            if (MainWindow.SXT != null && MainWindow.SXT.Name != SXTName)
+            // The chosen camera is stored when none is open yet or when it differs from the open one.
+            if (MainWindow.SXT == null || MainWindow.SXT.Name != SXTName)
             {
                 MainWindow.SXT = null;
                 // The new camera comes from devicesSXT, so the name must be one of the keys that
@@ -63,9 +62,9 @@ namespace CameraShooting.View
             if (cobMKF.SelectedItem != null)
             {
                 string MKFName = cobMKF.SelectedItem.ToString();
-                // As with the camera, a microphone is replaced only when one is already open and
-                // its name differs.
-                if (MainWindow.MKF!=null && MainWindow.MKF.Name!=MKFName)
+                // As with the camera, a microphone is stored when none is open yet or its name
+                // differs.
+                if (MainWindow.MKF==null || MainWindow.MKF.Name!=MKFName)
                 {
                     MainWindow.MKF = null;
                     MainWindow.MKF = MainWindow.devicesMKF[MKFName];

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -40,6 +41,18 @@ namespace CameraShooting.View
         }
 
         /// <summary>
+        /// Every button closes through here: the capture filter and its graph are released so
+        /// that the device is not held.
+        /// </summary>
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (capFilter != null)
+                Marshal.ReleaseComObject(capFilter);
+            if (m_FilterGraph != null)
+                Marshal.ReleaseComObject(m_FilterGraph);
+        }
+
+        /// <summary>
         /// Restores every property recorded by the Init methods and closes the dialog; a property
         /// whose range query failed is not in the dictionaries.
         /// </summary>
@@ -58,8 +71,9 @@ namespace CameraShooting.View
 
         private void btnOK(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Each value comes from its text box; text that is not an integer makes int.Parse
-            // throw before the later properties are set.
+            // Each value comes from its text box; nothing is set unless every box holds an integer.
+            if (!CheckValues())
+                return;
             videoProcAmp.Set(VideoProcAmpProperty.Brightness, int.Parse(txtLD.Text.Trim()), GetVideoFlag(ckLD));
             videoProcAmp.Set(VideoProcAmpProperty.Contrast, int.Parse(txtDBD.Text.Trim()), GetVideoFlag(ckDBD));
             videoProcAmp.Set(VideoProcAmpProperty.Hue, int.Parse(txtSD.Text.Trim()), GetVideoFlag(ckSD));
@@ -86,6 +100,8 @@ namespace CameraShooting.View
         /// </summary>
         private void btnTest(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (!CheckValues())
+                return;
             videoProcAmp.Set(VideoProcAmpProperty.Brightness, int.Parse(txtLD.Text.Trim()), GetVideoFlag(ckLD));
             videoProcAmp.Set(VideoProcAmpProperty.Contrast, int.Parse(txtDBD.Text.Trim()), GetVideoFlag(ckDBD));
             videoProcAmp.Set(VideoProcAmpProperty.Hue, int.Parse(txtSD.Text.Trim()), GetVideoFlag(ckSD));
@@ -96,6 +112,23 @@ namespace CameraShooting.View
             videoProcAmp.Set(VideoProcAmpProperty.BacklightCompensation, int.Parse(txtNGDB.Text.Trim()), GetVideoFlag(ckNGDB));
             videoProcAmp.Set(VideoProcAmpProperty.Gain, int.Parse(txtZY.Text.Trim()), GetVideoFlag(ckZY));
             cameraControl.Set(CameraControlProperty.Exposure, int.Parse(txtBG.Text.Trim()), GetCameraFlag(ckBG));
+        }
+
+        /// <summary>
+        /// 检查每个属性值是否为整数
+        /// </summary>
+        private bool CheckValues()
+        {
+            int value;
+            foreach (TextBox txt in new TextBox[] { txtLD, txtDBD, txtSD, txtBHD, txtQXD, txtJM, txtBPH, txtNGDB, txtZY, txtBG })
+            {
+                if (!int.TryParse(txt.Text.Trim(), out value))
+                {
+                    MessageBox.Show("属性值必须是整数");
+                    return false;
+                }
+            }
+            return true;
         }
 
         private VideoProcAmpFlags GetVideoFlag(CheckBox ck)
