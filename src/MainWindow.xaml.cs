@@ -73,7 +73,7 @@ namespace CameraShooting
         /////////////////////////////////////////////
 
 
-        private IBaseFilter capAutio = null;
+        private IBaseFilter capAudio = null;
 
         public MainWindow()
         {
@@ -95,7 +95,7 @@ namespace CameraShooting
                 this.videoPanel.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             }
 
-            ArrayList capdevices, ComprDevices, Autiodevices;
+            ArrayList capdevices, ComprDevices, Audiodevices;
             if (DsDev.GetDevicesOfCat(FilterCategory.VideoInputDevice, out capdevices))
             {
                 for (int i = 0; i < capdevices.Count; i++)
@@ -108,11 +108,11 @@ namespace CameraShooting
                         devicesSXT.Add(dev1.Name, dev1);                  
                 }
             } 
-            if (DsDev.GetDevicesOfCat(FilterCategory.AudioInputDevice, out Autiodevices))
+            if (DsDev.GetDevicesOfCat(FilterCategory.AudioInputDevice, out Audiodevices))
             {
-                for (int i = 0; i < Autiodevices.Count; i++)
+                for (int i = 0; i < Audiodevices.Count; i++)
                 {
-                    DsDevice dev1 = Autiodevices[i] as DsDevice;
+                    DsDevice dev1 = Audiodevices[i] as DsDevice;
                     if (!devicesMKF.ContainsKey(dev1.Name))
                         devicesMKF.Add(dev1.Name, dev1);
                 }
@@ -254,12 +254,12 @@ namespace CameraShooting
             {
                 // The size is clamped to the primary screen. The extra 80 equals the fixed rows
                 // above and below the video: 30 + 30 + 20.
-                this.Width = CurFBL.Witdh > SystemParameters.PrimaryScreenWidth ? SystemParameters.PrimaryScreenWidth : CurFBL.Witdh;          
+                this.Width = CurFBL.Width > SystemParameters.PrimaryScreenWidth ? SystemParameters.PrimaryScreenWidth : CurFBL.Width;          
                 this.Height = (CurFBL.Height + 80) > SystemParameters.PrimaryScreenHeight ? SystemParameters.PrimaryScreenHeight : (CurFBL.Height + 80);
                 int menuWidth = 507;
 
                 // Below 507 units of width, the horizontal menu is swapped for the collapsed one.
-                if (CurFBL.Witdh < menuWidth)
+                if (CurFBL.Width < menuWidth)
                 {
                     this.menuH.Visibility = System.Windows.Visibility.Hidden;
                     this.menuV.Visibility = System.Windows.Visibility.Visible;
@@ -408,8 +408,8 @@ namespace CameraShooting
                 if (capCompress != null)
                     Marshal.ReleaseComObject(capCompress); capCompress = null;
 
-                if (capAutio != null)
-                    Marshal.ReleaseComObject(capAutio); capAutio = null;
+                if (capAudio != null)
+                    Marshal.ReleaseComObject(capAudio); capAudio = null;
 
             }
             catch (Exception)
@@ -472,7 +472,7 @@ namespace CameraShooting
             {
                 Guid gbf = typeof(IBaseFilter).GUID;
                 mon.BindToObject(null, null, ref gbf, out capObj);
-                capAutio = (IBaseFilter)capObj; capObj = null;
+                capAudio = (IBaseFilter)capObj; capObj = null;
                 return true;
             }
             catch (Exception ee)
@@ -526,7 +526,7 @@ namespace CameraShooting
                         {
                             DShowNET.VideoInfoHeader v = new DShowNET.VideoInfoHeader();
                             Marshal.PtrToStructure(media.formatPtr, v);
-                            if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
+                            if (v.BmiHeader.Width == CurFBL.Width && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
                                 DirectShowLib.DsUtils.FreeAMMediaType(media);
@@ -686,7 +686,7 @@ namespace CameraShooting
 
                 if (MKF != null)
                 {
-                    hr = graphBuilder.AddFilter(capAutio, "Ds.NET Audio Device");
+                    hr = graphBuilder.AddFilter(capAudio, "Ds.NET Audio Device");
                     if (hr < 0)
                         Marshal.ThrowExceptionForHR(hr);
                 }
@@ -709,7 +709,7 @@ namespace CameraShooting
                         {
                             DShowNET.VideoInfoHeader v = new DShowNET.VideoInfoHeader();
                             Marshal.PtrToStructure(media.formatPtr, v);
-                            if (v.BmiHeader.Width == CurFBL.Witdh && v.BmiHeader.Height == CurFBL.Height)
+                            if (v.BmiHeader.Width == CurFBL.Width && v.BmiHeader.Height == CurFBL.Height)
                             {
                                 hr = amsc.SetFormat(media);
                                 DirectShowLib.DsUtils.FreeAMMediaType(media);
@@ -750,7 +750,7 @@ namespace CameraShooting
                     cat = PinCategory.Capture;
                     med = MediaType.Audio;
                     // Audio is routed into the same mux, so one AVI file holds both streams.
-                    hr = capGraph.RenderStream(ref cat, ref med, capAutio, null, muxFilter);
+                    hr = capGraph.RenderStream(ref cat, ref med, capAudio, null, muxFilter);
                     if (hr < 0)
                         Marshal.ThrowExceptionForHR(hr);
                 }
@@ -1030,7 +1030,7 @@ namespace CameraShooting
                             Marshal.PtrToStructure(media.formatPtr, v);
                             int Width = v.BmiHeader.Width;
                             int Height = v.BmiHeader.Height;
-                            DataModel.Resolution t = new DataModel.Resolution() { Witdh = Width, Height = Height };
+                            DataModel.Resolution t = new DataModel.Resolution() { Width = Width, Height = Height };
                             // The duplicate check runs against FBL, which is the list passed in
                             // from StartupPreview, so repeated capabilities of one size are listed
                             // once.
@@ -1060,7 +1060,7 @@ namespace CameraShooting
             bool isExist = false;
             foreach (DataModel.Resolution fbl in FBL)
             {
-                if (fbl.Witdh == curFbl.Witdh && fbl.Height == curFbl.Height)
+                if (fbl.Width == curFbl.Width && fbl.Height == curFbl.Height)
                 {
                     isExist = true;
                     break;

@@ -5,7 +5,7 @@ namespace CameraShooting.DataModel
     /// </summary>
     public class Resolution
     {
-        public int Witdh { get; set; }
+        public int Width { get; set; }
         public int Height { get; set; }
     }
 }

@@ -51,11 +51,11 @@ namespace CameraShooting.View
             foreach (DataModel.Resolution fblu in MainWindow.FBL)
             {
                 // The "W X H" text must match the format SaveClick splits on 'X'.
-                cobFBL.Items.Add(string.Format("{0} X {1}", fblu.Witdh, fblu.Height));
+                cobFBL.Items.Add(string.Format("{0} X {1}", fblu.Width, fblu.Height));
             }
             if (MainWindow.CurFBL!=null)
             {
-                cobFBL.Text = string.Format("{0} X {1}",MainWindow.CurFBL.Witdh,MainWindow.CurFBL.Height);
+                cobFBL.Text = string.Format("{0} X {1}",MainWindow.CurFBL.Width,MainWindow.CurFBL.Height);
             }
         }
 
@@ -76,7 +76,7 @@ namespace CameraShooting.View
                 // Splitting on 'X' parses "640 X 480" into 640 and 480; text typed in another form
                 // makes int.Parse throw or read the wrong part.
                 string[] psf = cobFBL.Text.Trim().Split(new char[]{'X'},StringSplitOptions.RemoveEmptyEntries);
-                MainWindow.CurFBL = new DataModel.Resolution() { Witdh=int.Parse(psf[0].Trim()),Height=int.Parse(psf[1].Trim())};
+                MainWindow.CurFBL = new DataModel.Resolution() { Width=int.Parse(psf[0].Trim()),Height=int.Parse(psf[1].Trim())};
             }
             this.Close();
         }
