@@ -75,8 +75,8 @@ namespace CameraShooting.View
             {
                 // Splitting on 'X' parses "640 X 480" into 640 and 480; text typed in another form
                 // makes int.Parse throw or read the wrong part.
-                string[] psf = cobFBL.Text.Trim().Split(new char[]{'X'},StringSplitOptions.RemoveEmptyEntries);
-                MainWindow.CurFBL = new DataModel.Resolution() { Width=int.Parse(psf[0].Trim()),Height=int.Parse(psf[1].Trim())};
+                string[] parts = cobFBL.Text.Trim().Split(new char[]{'X'},StringSplitOptions.RemoveEmptyEntries);
+                MainWindow.CurFBL = new DataModel.Resolution() { Width=int.Parse(parts[0].Trim()),Height=int.Parse(parts[1].Trim())};
             }
             this.Close();
         }

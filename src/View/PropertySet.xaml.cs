@@ -203,11 +203,11 @@ namespace CameraShooting.View
 
         private void InitVideoProperty(VideoProcAmpProperty video,Slider slider,TextBox txt,CheckBox ck)
         {
-            int min, max, step, VD;
+            int min, max, step, defaultValue;
             // This call also sets Videoflag to the default flag; for adjustable properties the Get
             // below overwrites it with the current flag, which then sets the check box.
-            videoProcAmp.GetRange(video, out min, out max, out step, out VD, out Videoflag);
-            VideoDefaultValue.Add(video, new DataModel.VedioDefault() { Flag = Videoflag, Value = VD});
+            videoProcAmp.GetRange(video, out min, out max, out step, out defaultValue, out Videoflag);
+            VideoDefaultValue.Add(video, new DataModel.VedioDefault() { Flag = Videoflag, Value = defaultValue});
             // A fixed range cannot be adjusted: the slider is disabled and coloured, and no
             // ValueChanged handler is attached.
             if (min == max)
@@ -234,11 +234,11 @@ namespace CameraShooting.View
 
         private void InitCameraProperty(CameraControlProperty camera, Slider slider, TextBox txt, CheckBox ck)
         {
-            int min, max, step, VD;
+            int min, max, step, defaultValue;
             // Same pattern as InitVideoProperty, with Cameraflag holding the default flag, then
             // the current one.
-            cameraControl.GetRange(camera, out min, out max, out step, out VD, out Cameraflag);
-            CameraDefaultValue.Add(camera, new DataModel.CameraDefault() { Flag = Cameraflag, Value = VD});
+            cameraControl.GetRange(camera, out min, out max, out step, out defaultValue, out Cameraflag);
+            CameraDefaultValue.Add(camera, new DataModel.CameraDefault() { Flag = Cameraflag, Value = defaultValue});
             if (min == max)
             {
                 txt.Text = min.ToString();
