@@ -492,9 +492,6 @@ namespace CameraShooting
         {
             int hr;
 
-            IBaseFilter muxFilter = null;
-            IFileSinkFilter fileWriter = null;
-
             try
             {
                 // The capture builder must be bound to the graph before filters are added or
@@ -520,7 +517,7 @@ namespace CameraShooting
                     IntPtr _ptrUser = Marshal.AllocHGlobal(size);
                     for (int i = 0; i < count; i++)
                     {
-                        DirectShowLib.AMMediaType media = new DirectShowLib.AMMediaType();
+                        DirectShowLib.AMMediaType media;
                         hr = amsc.GetStreamCaps(i, out media, _ptrUser);
                         if (hr == 0)
                         {
@@ -588,13 +585,6 @@ namespace CameraShooting
             {
                 MessageBox.Show("Could not setup graph\r\n" + ee.Message, "DirectShow.NET");
                 return false;
-            }
-            finally
-            {
-                if (muxFilter != null)
-                    Marshal.ReleaseComObject(muxFilter); muxFilter = null;
-                if (fileWriter != null)
-                    Marshal.ReleaseComObject(fileWriter); fileWriter = null;
             }
         }
 
@@ -703,7 +693,7 @@ namespace CameraShooting
                     IntPtr _ptrUser = Marshal.AllocHGlobal(size);
                     for (int i = 0; i < count; i++)
                     {
-                        DirectShowLib.AMMediaType media = new DirectShowLib.AMMediaType();
+                        DirectShowLib.AMMediaType media;
                         hr = amsc.GetStreamCaps(i, out media, _ptrUser);
                         if (hr == 0)
                         {
@@ -925,8 +915,7 @@ namespace CameraShooting
                 // The field is cleared so the next MakePhoto allocates a new array. The bitmap
                 // still reads this array through the pinned handle, so Free must stay after Save.
                 this.savedArray = null;
-                string s = string.Empty;
-                s = System.IO.Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", GetFileNameByDate(), MainWindow.PhotoFormat));
+                string s = System.IO.Path.Combine(MainWindow.VideoDir, string.Format("{0}.{1}", GetFileNameByDate(), MainWindow.PhotoFormat));
                 System.Drawing.Imaging.ImageFormat format = System.Drawing.Imaging.ImageFormat.Jpeg;
                 if (MainWindow.PhotoFormat == "bmp")
                     format = System.Drawing.Imaging.ImageFormat.Bmp;
@@ -1028,9 +1017,7 @@ namespace CameraShooting
                             Marshal.StructureToPtr(caps, _ptrUser, false);
                             VideoInfoHeader v = new VideoInfoHeader();
                             Marshal.PtrToStructure(media.formatPtr, v);
-                            int Width = v.BmiHeader.Width;
-                            int Height = v.BmiHeader.Height;
-                            DataModel.Resolution t = new DataModel.Resolution() { Width = Width, Height = Height };
+                            DataModel.Resolution t = new DataModel.Resolution() { Width = v.BmiHeader.Width, Height = v.BmiHeader.Height };
                             // The duplicate check runs against FBL, which is the list passed in
                             // from StartupPreview, so repeated capabilities of one size are listed
                             // once.

@@ -52,7 +52,6 @@ namespace CameraShooting.View
             // The chosen camera is stored when none is open yet or when it differs from the open one.
             if (MainWindow.SXT == null || MainWindow.SXT.Name != SXTName)
             {
-                MainWindow.SXT = null;
                 // The new camera comes from devicesSXT, so the name must be one of the keys that
                 // Window_Loaded listed.
                 MainWindow.SXT = MainWindow.devicesSXT[SXTName];
@@ -66,7 +65,6 @@ namespace CameraShooting.View
                 // differs.
                 if (MainWindow.MKF==null || MainWindow.MKF.Name!=MKFName)
                 {
-                    MainWindow.MKF = null;
                     MainWindow.MKF = MainWindow.devicesMKF[MKFName];
                 }
             }
